@@ -12,6 +12,13 @@ namespace IxriNix.NativeCore
 		static NativeSigHandler()
 		{
 			Common.ULogFile.sharedInstance.Log("NativeSigHandler Setup.");
+			try
+			{
+				DLLAPI.SigHandle_SetupHook(_SigHandleHook);
+			}
+			catch(Exception e){
+				Common.ULogFile.sharedInstance.Log("NativeSigHandler Setup failed: {0}", e);
+			}
 		}
 
 		#if !(UNITY_WP8 || NETFX_CORE)
