@@ -187,8 +187,7 @@ namespace UnityEngine
             if (destroyed) return;
             destroyed = true;
             gameObject.components.Remove(this);
-            var behaviour = this as MonoBehaviour;
-            if (behaviour != null) PlayerLoop.Destroyed(behaviour);
+            if (this is MonoBehaviour) PlayerLoop.Destroyed((MonoBehaviour)this);
         }
     }
 
