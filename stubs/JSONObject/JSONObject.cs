@@ -12,7 +12,6 @@ public class JSONObject
 	public List<string> keys;
 	public string str;
 	public double n;
-	public bool b;
 
 	public bool IsObject { get { return type == Type.OBJECT; } }
 	public bool IsArray { get { return type == Type.ARRAY; } }
@@ -66,7 +65,6 @@ public class JSONObject
 			case JsonValueKind.True:
 			case JsonValueKind.False:
 				obj.type = Type.BOOL;
-				obj.b = element.GetBoolean();
 				break;
 		}
 		return obj;
