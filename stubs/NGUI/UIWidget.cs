@@ -9,7 +9,6 @@ public class UIWidget : MonoBehaviour
 
 	protected int mWidth = 100;
 	protected int mHeight = 100;
-	protected bool mChanged = true;
 	Pivot mPivot = Pivot.Center;
 
 	public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
@@ -47,9 +46,9 @@ public class UIWidget : MonoBehaviour
 		}
 	}
 
+	/// <summary>NGUI rebuilds the widget's panel here; there is no panel in this replacement.</summary>
 	public virtual void MarkAsChanged()
 	{
-		mChanged = true;
 	}
 
 	/// <summary>Moves the widget onto whole pixels.</summary>
