@@ -26,6 +26,23 @@ public class StartTests
     }
 
     [Fact]
+    public void GameStartWaitsForTheBundlePreloadBeforeUpdateCenter()
+    {
+        TestEnv.Reset();
+        var start = new GameObject("GameStart").AddComponent<GameStart>();
+        start.useBundle = true;
+        try
+        {
+            TestEnv.RunUntil(() => start.GetComponent<UpdateCenter>() != null);
+            Assert.Contains("GameStart: DefaultResources Failed", TestEnv.Log);
+        }
+        finally
+        {
+            DefaultResources.useBundle = false;
+        }
+    }
+
+    [Fact]
     public void ParseNodesFollowsThePathFromTheRootTag()
     {
         var root = MonoXmlUtils.LoadXmlFromContent("<root><a><b n='1'/><c/></a><a><b n='2'/></a></root>").ToXml();

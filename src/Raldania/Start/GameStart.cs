@@ -55,6 +55,10 @@ namespace Raldania.Start
 
             StartCoroutine(Updatelanguage.LoadUpdateLanguage());
             DefaultResources.useBundle = useBundle;
+            while (DefaultResources.sharedInstance.status == DefaultResources.Status.None)
+            {
+                yield return null;
+            }
             ULogFile.sharedInstance.Log("GameStart: DefaultResources {0}", DefaultResources.sharedInstance.status);
             gameObject.AddComponent<UpdateCenter>();
             DLLLoader.Load();
