@@ -8,6 +8,7 @@ public class BugReporter
     private const string TestinAppKey = ""; 
 
     private static bool _uselocal = false;
+    private static System.Threading.Thread _mainThread;
 
     public static void Init()
     {
@@ -62,6 +63,7 @@ public class BugReporter
     private static void InitLocal()
     {
         _uselocal = true;
+        _mainThread = System.Threading.Thread.CurrentThread;
         AppDomain.CurrentDomain.UnhandledException += ExceptionEventHandler;
         Application.RegisterLogCallback(LogHandler);
         Application.RegisterLogCallbackThreaded(ThreadedLogHandler);
@@ -74,7 +76,9 @@ public class BugReporter
 
     private static void ThreadedLogHandler(string condition, string stackTrace, UnityEngine.LogType type)
     {
-        LogHandler(condition, stackTrace, type);
+        // The threaded callback hears every thread; the main thread's messages already reach LogHandler.
+        if (System.Threading.Thread.CurrentThread != _mainThread)
+            LogHandler(condition, stackTrace, type);
 	}
 
     private static void LogHandler(string condition, string stackTrace, UnityEngine.LogType type)

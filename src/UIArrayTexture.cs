@@ -133,14 +133,14 @@ public partial class UIArrayTexture : UIWidget
 		
 		Color32 c = color;
 		Vector2 uv0 = Vector2.zero, uv1 =  Vector2.one;
+		int offset = verts.size;
 		for (int i0 = 0, l0 = mSprites.Count; i0 < l0; i0++)
 		{
 			UIAtlas.SpriteKey key = mSprites[i0];
 			var sprite = mAtlas.GetSprite(ref key);
 			mSprites[i0] = key;
-			// One unresolved glyph aborts the rest of the row, and the pivot shift below is
-			// skipped too.
-			if (sprite == null) return;
+			// An unresolved glyph is skipped, as drawingDimensions skips it.
+			if (sprite == null) continue;
 			mInnerUV.Set(sprite.x + sprite.borderLeft, sprite.y + sprite.borderTop,
 				sprite.width - sprite.borderLeft - sprite.borderRight,
 				sprite.height - sprite.borderBottom - sprite.borderTop);
@@ -207,7 +207,7 @@ public partial class UIArrayTexture : UIWidget
 
 		// tempWidth ends as the largest scaled glyph height, and xTemp as the total scaled row
 		// width.
-		SetVertsPrivot(verts, xTemp, tempWidth);
+		SetVertsPrivot(verts, offset, xTemp, tempWidth);
 	}
 
     private static string[] numStrs = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };

@@ -54,6 +54,7 @@ public class LauncherTests
     {
         Assert.Equal(DefaultResources.AssetType.Texture, DefaultResources.ClassifyAsset("ui/btn.PNG"));
         Assert.Equal(DefaultResources.AssetType.Prefab, DefaultResources.ClassifyAsset("Assets/ui.prefab"));
+        Assert.Equal(DefaultResources.AssetType.Mesh, DefaultResources.ClassifyAsset("Assets/rock.Mesh.asset"));
         Assert.Equal(DefaultResources.AssetType.Generic, DefaultResources.ClassifyAsset("data/x.unknown"));
         Assert.Equal(DefaultResources.AssetType.Unknown, DefaultResources.ClassifyAsset("dir.d/file"));
         Assert.Equal(DefaultResources.AssetType.Unknown, DefaultResources.ClassifyAsset(".bashrc"));

@@ -10,7 +10,7 @@ namespace Lan{
 		static GameLanguage _instance =null;
 		public static GameLanguage Instance{
 			get{
-				if(_instance == null){
+				if(ReferenceEquals(_instance, null)){
 					_instance = new GameLanguage();
 				}
 				return _instance;
@@ -165,7 +165,7 @@ namespace Lan{
 		void InitString(){
 			if (lanConfig != null) {
 				lanConfig.TryGetValue ("title", out tips);
-				lanConfig.TryGetValue ("tips", out sureTips);
+				if(!lanConfig.TryGetValue ("tips", out sureTips)) sureTips = string.Empty;
 				lanConfig.TryGetValue ("btn_sure", out sureBtnText);
 				lanConfig.TryGetValue ("btn_cancel", out cancelBtnText);
 			}

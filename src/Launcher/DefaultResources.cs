@@ -184,6 +184,8 @@ namespace Launcher
         public static AssetType ClassifyAsset(string filePath) {
             int extPos = _IndexOfExt(filePath);
             if (extPos != -1) {
+                // ".mesh.asset" is the one two-part extension; it starts at the dot before "mesh".
+                if (filePath.EndsWith(".mesh.asset", StringComparison.OrdinalIgnoreCase)) extPos -= 5;
                 string ext = filePath.Substring(extPos);
                 return ClassifyAssetByExt(Common.StringUtils.ToLower(ref ext));
             }
@@ -219,8 +221,7 @@ namespace Launcher
                 result.fullPath = filePath;
                 result.fullPathWithoutExt = filePath.Substring(0, extPos);
                 if (type == null) {
-                    string ext = filePath.Substring(extPos);
-                    var assetType = ClassifyAssetByExt(Common.StringUtils.ToLower(ref ext));
+                    var assetType = ClassifyAsset(filePath);
                     type = GetTypeFromAssetType(assetType);
                 }
             } else {
@@ -232,7 +233,7 @@ namespace Launcher
                         type.IsSubclassOf(typeof(Component)) ||
                         type == typeof(Component)) {
                         result.fullPath = filePath + PrefabExt;
-                    } else if (type == typeof(Animation)) {
+                    } else if (type == typeof(AnimationClip)) {
                         result.fullPath = filePath + ".anim";
                     } else if (type == typeof(Shader)) {
                         result.fullPath = filePath + ".shader";

@@ -152,20 +152,18 @@ namespace IxriNix.NativeCore
 		public static void CallStatic(string className, string methodName, string paramCode, params object[] args)
 		{
 			IntPtr ptr = IntPtr.Zero;
+			IntPtr[] pointers = null;
+			IntPtr src = IntPtr.Zero;
 			try
 			{
 				// An empty argument list passes a null array pointer instead of allocating.
 				if(args.Length > 0)
 				{
-					IntPtr[] pointers = AllocHGlobalParam(args);
-					IntPtr src = Marshal.AllocHGlobal(pointers.Length * IntPtr.Size);
+					pointers = AllocHGlobalParam(args);
+					src = Marshal.AllocHGlobal(pointers.Length * IntPtr.Size);
 					Marshal.Copy(pointers, 0, src, pointers.Length);
 
 					ptr = jni_call_static_java_class_method(className, methodName, paramCode, src);
-					// Argument memory is only released when the native call returns; an exception
-					// there skips both frees.
-					FreeHGlobalParam(pointers);
-					Marshal.FreeHGlobal(src);
 				}
 				else
 				{
@@ -179,8 +177,10 @@ namespace IxriNix.NativeCore
 			finally
 			{
 				// The returned buffer is native-owned and must be released with IxriNix_Free, even
-				// when it is unused.
+				// when it is unused. Argument memory is released even when the native call throws.
 				if(ptr != IntPtr.Zero) IxriNix_Free(ptr);
+				if(pointers != null) FreeHGlobalParam(pointers);
+				Marshal.FreeHGlobal(src);
 			}
 		}
 
@@ -190,17 +190,17 @@ namespace IxriNix.NativeCore
 			byte[] ret = null;
 
 			IntPtr ptr = IntPtr.Zero;
+			IntPtr[] pointers = null;
+			IntPtr src = IntPtr.Zero;
 			try
 			{
 				if(args.Length > 0)
 				{
-					IntPtr[] pointers = AllocHGlobalParam(args);
-					IntPtr src = Marshal.AllocHGlobal(pointers.Length * IntPtr.Size);
+					pointers = AllocHGlobalParam(args);
+					src = Marshal.AllocHGlobal(pointers.Length * IntPtr.Size);
 					Marshal.Copy(pointers, 0, src, pointers.Length);
 
 					ptr = jni_call_static_java_class_method(className, methodName, paramCode, src);
-					FreeHGlobalParam(pointers);
-					Marshal.FreeHGlobal(src);
 				}
 				else
 				{
@@ -215,6 +215,8 @@ namespace IxriNix.NativeCore
 			finally
 			{
 				if(ptr != IntPtr.Zero) IxriNix_Free(ptr);
+				if(pointers != null) FreeHGlobalParam(pointers);
+				Marshal.FreeHGlobal(src);
 			}
 
 			// Failure, an empty pointer or an exception all give default(T).
@@ -246,7 +248,7 @@ namespace IxriNix.NativeCore
 				
 				IntPtr ptr = jni_test_varaiable_paramter(code, src);
 				byte[] retByte = GetNativeByte(ptr, out succ);
-				ret = Encoding.ASCII.GetString(retByte);
+				if(succ) ret = Encoding.ASCII.GetString(retByte);
 				
 				IxriNix_Free(ptr);
 				FreeHGlobalParam(pointers);
@@ -256,7 +258,7 @@ namespace IxriNix.NativeCore
 			{
 				IntPtr ptr = jni_test_varaiable_paramter(code, IntPtr.Zero);
 				byte[] retByte = GetNativeByte(ptr, out succ);
-				ret = Encoding.ASCII.GetString(retByte);
+				if(succ) ret = Encoding.ASCII.GetString(retByte);
 				IxriNix_Free(ptr);
 			}
 			
