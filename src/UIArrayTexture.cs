@@ -133,7 +133,7 @@ public partial class UIArrayTexture : UIWidget
 		
 		Color32 c = color;
 		Vector2 uv0 = Vector2.zero, uv1 =  Vector2.one;
-		int offset = verts.size;
+		int start = verts.size;
 		for (int i0 = 0, l0 = mSprites.Count; i0 < l0; i0++)
 		{
 			UIAtlas.SpriteKey key = mSprites[i0];
@@ -207,7 +207,7 @@ public partial class UIArrayTexture : UIWidget
 
 		// tempWidth ends as the largest scaled glyph height, and xTemp as the total scaled row
 		// width.
-		SetVertsPrivot(verts, offset, xTemp, tempWidth);
+		SetVertsPrivot(verts, start, xTemp, tempWidth);
 	}
 
     private static string[] numStrs = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };
