@@ -16,7 +16,7 @@ namespace IxriNix.NativeCore
 		static AssetBundleUtil()
 		{
 			_Decompressor = _Decompress;
-			Common.ULogFile.sharedInstance.Log("AssetBundleUtil.Setup, Has C bundle decoder : {0}", !(_Decompressor == null));
+			Common.ULogFile.sharedInstance.Log("AssetBundleUtil.Setup, Has C bundle decoder : {0}", _Decompressor != null);
 		}
 		
 		static int _Decompress(ref string inputFilePath, ref string outputFilePath, ref int fileSize, ref IntPtr context)

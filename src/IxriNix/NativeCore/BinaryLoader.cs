@@ -33,10 +33,10 @@ namespace IxriNix.NativeCore
 				{
 					int iRetBuffSize = 0;
 					// A zero pointer makes ReadByte throw, which lands in the catch below.
-					iRetBuffSize |= (int)Marshal.ReadByte(pret, 0);
-					iRetBuffSize |= (int)(Marshal.ReadByte(pret, 1) << 8);
-					iRetBuffSize |= (int)(Marshal.ReadByte(pret, 2) << 16);
-					iRetBuffSize |= (int)(Marshal.ReadByte(pret, 3) << 24);
+					iRetBuffSize |= Marshal.ReadByte(pret, 0);
+					iRetBuffSize |= Marshal.ReadByte(pret, 1) << 8;
+					iRetBuffSize |= Marshal.ReadByte(pret, 2) << 16;
+					iRetBuffSize |= Marshal.ReadByte(pret, 3) << 24;
 					ret = new byte[iRetBuffSize];
 					IntPtr src = new IntPtr(pret.ToInt64() + 4);
 					Marshal.Copy(src, ret, 0, iRetBuffSize);

@@ -60,8 +60,7 @@ namespace IxriNix.NativeCore
 				try{
 					var ret = DLLAPI.IxriNix_GetRemovableDiskPath();
 					if(ret != IntPtr.Zero){
-						string path = Marshal.PtrToStringAnsi(ret);
-						return path;
+						return Marshal.PtrToStringAnsi(ret);
 					}
 				}
 				catch(Exception e){

@@ -47,11 +47,10 @@ namespace IxriNix.NativeCore
 					int len = 0;
 					unchecked
 					{
-						len = 0;
-						len |= (int)Marshal.ReadByte(ptr, 1);
-						len |= (int)(Marshal.ReadByte(ptr, 2) << 8);
-						len |= (int)(Marshal.ReadByte(ptr, 3) << 16);
-						len |= (int)(Marshal.ReadByte(ptr, 4) << 24);
+						len |= Marshal.ReadByte(ptr, 1);
+						len |= Marshal.ReadByte(ptr, 2) << 8;
+						len |= Marshal.ReadByte(ptr, 3) << 16;
+						len |= Marshal.ReadByte(ptr, 4) << 24;
 					}
 					bytes = new byte[len];
 					IntPtr src = new IntPtr(ptr.ToInt64() + 5);
