@@ -98,23 +98,6 @@ namespace Launcher
                     header.GetField(ref m_time, "time", string.Empty);
                 }
 
-                // Get-or-create keeps one BundleInfo per id, so a bundle first seen as an asset
-                // target or as a dependency is the same object later filled in by the bundle list.
-                Func<string, BundleInfo> GetBundleInfo = (id) =>
-                {
-                    BundleInfo info;
-                    if(!m_bundles.TryGetValue(id, out info))
-                    {
-                        // Interning makes repeated bundle ids across many assets share one string.
-                        id = string.Intern(id);
-                        info = new BundleInfo {
-                            id = id
-                        };
-                        m_bundles.Add(id, info);
-                    }
-                    return info;
-                };
-
                 var assets = json.GetField(AssetListTag);
                 if (assets != null && assets.IsObject)
                 {
@@ -126,7 +109,7 @@ namespace Launcher
                     {
                         var val = vals[i];
                         if (!val.IsString) { continue; }
-                        var info = GetBundleInfo(val.str);
+                        var info = GetOrCreateBundleInfo(val.str);
                         
                         // Add throws on a duplicate asset path, which aborts the whole load into
                         // the catch below.
@@ -145,7 +128,7 @@ namespace Launcher
                     for (int i = 0; i < keys.Count; i++)
                     {
                         string key = keys[i];
-                        var info = GetBundleInfo(key);
+                        var info = GetOrCreateBundleInfo(key);
 
                         var val = vals[i];
                         if (val != null && val.IsObject)
@@ -163,9 +146,7 @@ namespace Launcher
                                 {
                                     // A non-string dependency entry yields a null str, which fails
                                     // as a dictionary key and ends the load.
-                                    string bundleDepId = deps[j].str;
-                                    var info2 = GetBundleInfo(bundleDepId);
-                                    info.deps.Add(info2);
+                                    info.deps.Add(GetOrCreateBundleInfo(deps[j].str));
                                 }
                             }
                         }
@@ -181,11 +162,16 @@ namespace Launcher
             return false;
         }
 
+        /// <summary>
+        /// Keeps one BundleInfo per id, so a bundle first seen as an asset target or as a dependency
+        /// is the same object later filled in by the bundle list.
+        /// </summary>
         BundleInfo GetOrCreateBundleInfo(string id)
         {
             BundleInfo info = null;
             if (!m_bundles.TryGetValue(id, out info))
             {
+                // Interning makes repeated bundle ids across many assets share one string.
                 id = string.Intern(id);
                 info = new BundleInfo
                 {

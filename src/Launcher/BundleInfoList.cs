@@ -13,9 +13,9 @@ namespace Launcher {
             /// Lets an Info be tested as a bool: true only when an md5 is present, so Get's empty
             /// result reads as false.
             /// </summary>
-            public static implicit operator bool(Info exists)
+            public static implicit operator bool(Info info)
             {
-                return !string.IsNullOrEmpty(exists.md5);
+                return !string.IsNullOrEmpty(info.md5);
             }
         }
         Dictionary<string, Info> _info = new Dictionary<string, Info>();
@@ -66,7 +66,6 @@ namespace Launcher {
 
             int idCount = id.Count;
             int md5Count = md5.Count;
-            int minCount = Math.Min(idCount, md5Count);
             // Arrays of different length are rejected outright instead of being paired up to the
             // shorter length.
             if (idCount != md5Count) {
@@ -74,11 +73,8 @@ namespace Launcher {
             }
 
             for (int i = 0; i < idCount; i++) {
-                var idStr = id[i];
-                var md5Str = md5[i];
-                var detail = new Info { md5 = string.Intern(md5Str.str) };
                 // Indexer assignment means a repeated id keeps the last md5 given for it.
-                _info[idStr.str] = detail;
+                _info[id[i].str] = new Info { md5 = string.Intern(md5[i].str) };
             }
 
 
