@@ -66,7 +66,7 @@ namespace Launcher
 		}
 		private static bool _Load()
 		{
-			int MARK_COUNT = 0;
+			int loadedCount = 0;
 			string[] _AssemblyTGAs = new string[]{
 				"middle.tga",
 				"small.tga",
@@ -96,7 +96,7 @@ namespace Launcher
 				});
 				if (assem != null)
 				{
-					MARK_COUNT += 1;
+					loadedCount += 1;
 					continue;
 				}
 
@@ -122,22 +122,21 @@ namespace Launcher
 				item.symbolsPath = dllSymbols;
 
 				item.task = UnityThreadHelper.TaskDistributor.Dispatch(() => {
-					var refItem = item;
-					if (!string.IsNullOrEmpty(refItem.dllPath))
+					if (!string.IsNullOrEmpty(item.dllPath))
 					{
 						try
 						{
-							if (refItem.dllPath.EndsWith(".bytes"))
+							if (item.dllPath.EndsWith(".bytes"))
 							{
-								refItem.dll = File.ReadAllBytes(dllAsset);
+								item.dll = File.ReadAllBytes(dllAsset);
 							}
 							else
 							{
-								refItem.dll = BinLoadFunc(refItem.dllPath, string.Empty);
+								item.dll = BinLoadFunc(item.dllPath, string.Empty);
 							}
-							if (!string.IsNullOrEmpty(refItem.symbolsPath))
+							if (!string.IsNullOrEmpty(item.symbolsPath))
 							{
-								refItem.symbols = File.ReadAllBytes(refItem.symbolsPath);
+								item.symbols = File.ReadAllBytes(item.symbolsPath);
 							}
 						}
 						catch (Exception ex)
@@ -167,7 +166,7 @@ namespace Launcher
 					}
 					if (assem != null)
 					{
-						MARK_COUNT += 1;
+						loadedCount += 1;
 						ULogFile.sharedInstance.Log("Assembly loaded: {0}{1}", assem.FullName, refItem.symbols != null ? " (debug symbols)" : string.Empty);
 					}
 					else
@@ -177,7 +176,7 @@ namespace Launcher
 				}
 			}
 
-			return MARK_COUNT == _AssemblyNames.Length;
+			return loadedCount == _AssemblyNames.Length;
 		}
 	}
 }

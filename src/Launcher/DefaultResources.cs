@@ -98,7 +98,7 @@ namespace Launcher
             int leftMost = Math.Max(1, last - MaxExtLength);
             for (int i = last; i >= leftMost; i--) {
                 char ch = fullPathName[i];
-                if (ch == 0x2f || ch == 0x5c) // '/' or '\\' (win32)
+                if (ch == '/' || ch == '\\') // '\\' (win32)
                     break;
                 else if (ch == '.') {
                     return i;
@@ -341,9 +341,9 @@ namespace Launcher
                 if (Application.isEditor) {
                     var evalue =  Common.Utils.RflxStaticCall("AresEditor.EditorUtils", "GetCurrentBuildTarget", null, "Assembly-CSharp-Editor");
                     if (evalue as string == null) { 
-                        var assm = Common.Utils.RflxGetValue("UnityEditor.EditorUserBuildSettings", "activeBuildTarget", "UnityEditor");
-                        if (assm != null)
-                            evalue = assm.ToString();
+                        var buildTarget = Common.Utils.RflxGetValue("UnityEditor.EditorUserBuildSettings", "activeBuildTarget", "UnityEditor");
+                        if (buildTarget != null)
+                            evalue = buildTarget.ToString();
                     }
 
                     string bt = evalue as string;
@@ -373,15 +373,13 @@ namespace Launcher
 
         protected override void OnInitialize()
         {
-            var log = Common.ULogFile.sharedInstance;
-            log.Log("DefaultResources.OnInitialize");
+            Common.ULogFile.sharedInstance.Log("DefaultResources.OnInitialize");
             StartCoroutine(Preload());
         }
 
         protected override void OnUninitialize()
         {
-            var log = Common.ULogFile.sharedInstance;
-            log.Log("DefaultResources.OnUninitialize");
+            Common.ULogFile.sharedInstance.Log("DefaultResources.OnUninitialize");
             m_status = Status.None;
 
             m_bundleInfoList = null;
