@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Common;
 
 /// <summary>
-/// Simple sprite class.
+/// A row of glyph sprites from an atlas, such as the digits of a number.
 /// </summary>
 
 [ExecuteInEditMode]
@@ -64,12 +64,10 @@ public partial class UIArrayTexture : UIWidget
 		if (showStr != null && mAtlas != null && mAtlas.spriteList.Count > 0)
 		{
 			mSprites.Clear();
-			string currStr = string.Empty;
 			for (int i0 = 0, l0 = showStr.Count; i0 < l0; i0++)
 			{
-				currStr = showStr[i0];
 				UIAtlas.SpriteKey key;
-				if(mAtlas.GetSpritePro(currStr, out key) != null)
+				if(mAtlas.GetSpritePro(showStr[i0], out key) != null)
 				{
 					mSprites.Add(key);
 				}
@@ -90,8 +88,8 @@ public partial class UIArrayTexture : UIWidget
 	{
 		get
 		{
-			float wTem = 0;
-			float tempHeight = 0;
+			float totalWidth = 0;
+			float maxHeight = 0;
 			for (int i0 = 0, l0 = mSprites.Count; i0 < l0; i0++)
 			{
 				UIAtlas.SpriteKey key = mSprites[i0];
@@ -99,12 +97,12 @@ public partial class UIArrayTexture : UIWidget
 				// Store the possibly refreshed key so later lookups reuse it.
 				mSprites[i0] = key;
 				if (sprite == null) continue;
-				wTem += sprite.width;
-				if(sprite.height > tempHeight)
-					tempHeight = sprite.height;
+				totalWidth += sprite.width;
+				if(sprite.height > maxHeight)
+					maxHeight = sprite.height;
 			}
-			mWidth = (int)(wTem * mFontWidthScale);
-			mHeight = (int)(tempHeight * mFontHeightScale);
+			mWidth = (int)(totalWidth * mFontWidthScale);
+			mHeight = (int)(maxHeight * mFontHeightScale);
 			return base.drawingDimensions;
 		}
 	}
@@ -128,8 +126,8 @@ public partial class UIArrayTexture : UIWidget
 
 		if(mSprites.Count == 0) return;
 
-		float xTemp = 0;
-		float tempWidth = 0, tempHeight = 0;
+		float x = 0;
+		float maxHeight = 0, glyphHeight = 0;
 		
 		Color32 c = color;
 		Vector2 uv0 = Vector2.zero, uv1 =  Vector2.one;
@@ -150,13 +148,13 @@ public partial class UIArrayTexture : UIWidget
 			uv1.x = mInnerUV.xMax;
 			uv1.y = mInnerUV.yMax;
 
-			tempHeight = sprite.height * mFontHeightScale;
-			if(tempWidth < tempHeight)
-				tempWidth = tempHeight;
+			glyphHeight = sprite.height * mFontHeightScale;
+			if(maxHeight < glyphHeight)
+				maxHeight = glyphHeight;
 			
 			// Quads are centred vertically on y = 0, so each spans plus and minus half its scaled
 			// height.
-			tempHeight /= 2;
+			glyphHeight /= 2;
 
 			// Reserve four slots per buffer, then write through the raw arrays and advance size by
 			// hand.
@@ -168,57 +166,56 @@ public partial class UIArrayTexture : UIWidget
 			Vector2[] oUVs = uvs.buffer;
 			Color32[] oCols = cols.buffer;
 		
-			int iCount_1 = verts.size;
-			int iCount_2 = uvs.size;
-			int iCount_3 = cols.size;
+			int vertIndex = verts.size;
+			int uvIndex = uvs.size;
+			int colIndex = cols.size;
 			
-			oVerts[iCount_1].x = xTemp;
-			oVerts[iCount_1++].y = -tempHeight;
+			oVerts[vertIndex].x = x;
+			oVerts[vertIndex++].y = -glyphHeight;
 			
-			oVerts[iCount_1].x = xTemp;
-			oVerts[iCount_1++].y = tempHeight;
+			oVerts[vertIndex].x = x;
+			oVerts[vertIndex++].y = glyphHeight;
 			
-			xTemp += sprite.width * mFontWidthScale;
-			oVerts[iCount_1].x = xTemp;
-			oVerts[iCount_1++].y = tempHeight;
+			x += sprite.width * mFontWidthScale;
+			oVerts[vertIndex].x = x;
+			oVerts[vertIndex++].y = glyphHeight;
 			
-			oVerts[iCount_1].x = xTemp;
-			oVerts[iCount_1++].y = -tempHeight;
+			oVerts[vertIndex].x = x;
+			oVerts[vertIndex++].y = -glyphHeight;
 			
-			oUVs[iCount_2++] = uv0;
+			oUVs[uvIndex++] = uv0;
 			
-			oUVs[iCount_2].x = uv0.x;
-			oUVs[iCount_2++].y = uv1.y;
+			oUVs[uvIndex].x = uv0.x;
+			oUVs[uvIndex++].y = uv1.y;
 			
-			oUVs[iCount_2++] = uv1;
+			oUVs[uvIndex++] = uv1;
 			
-			oUVs[iCount_2].x = uv1.x;
-			oUVs[iCount_2++].y = uv0.y;
+			oUVs[uvIndex].x = uv1.x;
+			oUVs[uvIndex++].y = uv0.y;
 			
-			oCols[iCount_3++] = c;
-			oCols[iCount_3++] = c;
-			oCols[iCount_3++] = c;
-			oCols[iCount_3++] = c;
+			oCols[colIndex++] = c;
+			oCols[colIndex++] = c;
+			oCols[colIndex++] = c;
+			oCols[colIndex++] = c;
 			
-			verts.size = iCount_1;
-			uvs.size = iCount_2;
-			cols.size = iCount_3;
+			verts.size = vertIndex;
+			uvs.size = uvIndex;
+			cols.size = colIndex;
 		}
 
-		// tempWidth ends as the largest scaled glyph height, and xTemp as the total scaled row
-		// width.
-		SetVertsPrivot(verts, start, xTemp, tempWidth);
+		// x ends as the row's scaled width.
+		SetVertsPivot(verts, start, x, maxHeight);
 	}
 
     private static string[] numStrs = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };
     private static List<string> tempStrList = new List<string>(20);
 
 	/// <summary>
-	/// Appends the decimal digits of sn to str in reading order, each prefixed by tagStr when one
-	/// is given. For -305 with tag "r" it adds "r-", "r3", "r0", "r5". Zero yields a single "0".
+	/// Appends the decimal digits of number to str in reading order, each prefixed by tagStr when
+	/// one is given. For -305 with tag "r" it adds "r-", "r3", "r0", "r5". Zero yields a single "0".
 	/// Shares a static scratch list, so it is not reentrant.
 	/// </summary>
-	public static bool AddIntToStringList(int sn, List<string> str, string tagStr = null)
+	public static bool AddIntToStringList(int number, List<string> str, string tagStr = null)
 	{
 		if (str == null)
 		{
@@ -227,7 +224,7 @@ public partial class UIArrayTexture : UIWidget
 
 		bool hasTag = !string.IsNullOrEmpty(tagStr);
 		// int.MinValue stays negative after negation, so the digit index below would go negative.
-		if (sn < 0)
+		if (number < 0)
 		{
 			if(hasTag)
 			{
@@ -237,7 +234,7 @@ public partial class UIArrayTexture : UIWidget
 			{
 				str.Add("-");
 			}
-			sn = -sn;
+			number = -number;
 		}
 		tempStrList.Clear();
 
@@ -245,10 +242,10 @@ public partial class UIArrayTexture : UIWidget
 		// are reversed below.
 		do
 		{
-			tempStrList.Add(numStrs[sn % 10]);
-			sn = sn / 10;
+			tempStrList.Add(numStrs[number % 10]);
+			number = number / 10;
 		}
-		while (sn != 0);
+		while (number != 0);
 
 		for(int i = tempStrList.Count - 1; i >= 0; i--)
 		{

@@ -2,7 +2,7 @@ using UnityEngine;
 using Common;
 
 /// <summary>
-/// Simple base for sprite widgets.
+/// A row of atlas sprites in fixed slots, each drawn one widget width wide.
 /// </summary>
 
 [ExecuteInEditMode]
@@ -137,11 +137,11 @@ public class UIFixedArrayTexture : UIWidget
 			
 			// Every glyph occupies exactly one widget width whatever the sprite's own size; the
 			// outer UV is used, so borders are sampled.
-			float dis = dimension.x + width * wordNum * iSign;
-			verts.Add(new Vector2(dis            , dimension.y));
-			verts.Add(new Vector2(dis            , dimension.w));
-			verts.Add(new Vector2(dis + width    , dimension.w));
-			verts.Add(new Vector2(dis + width    , dimension.y));
+			float x = dimension.x + width * wordNum * iSign;
+			verts.Add(new Vector2(x            , dimension.y));
+			verts.Add(new Vector2(x            , dimension.w));
+			verts.Add(new Vector2(x + width    , dimension.w));
+			verts.Add(new Vector2(x + width    , dimension.y));
 			
 			uvs.Add(ref tempUV0);
 			uvs.Add(new Vector2(tempUV0.x, tempUV1.y));

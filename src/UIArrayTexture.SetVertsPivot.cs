@@ -7,7 +7,7 @@ public partial class UIArrayTexture
 	/// OnFill lays the row out from x = 0 rightward, centred on y = 0; this moves its quads, the
 	/// verts from start on, so that the widget's pivot sits at the origin instead.
 	/// </summary>
-	void SetVertsPrivot(BufferedValueList<Vector2> verts, int start, float width, float height)
+	void SetVertsPivot(BufferedValueList<Vector2> verts, int start, float width, float height)
 	{
 		Vector2 offset = pivotOffset;
 		float dx = -offset.x * width;
