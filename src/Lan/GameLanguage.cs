@@ -193,7 +193,7 @@ namespace Lan{
 				texture.mainTexture = UnityEngine.Resources.Load<UnityEngine.Texture>(string.Format ("Default/Texture/{0}",textureName));
 				texture.width = (int)vec.x;
 				texture.height = (int)vec.y;
-				texture.color = new UnityEngine.Color (1f, 1f, 1f, 1f);
+				texture.color = UnityEngine.Color.white;
 			}
 		}
 

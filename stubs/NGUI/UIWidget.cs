@@ -11,7 +11,7 @@ public class UIWidget : MonoBehaviour
 	protected int mHeight = 100;
 	Pivot mPivot = Pivot.Center;
 
-	public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
+	public Color color { get; set; } = Color.white;
 	public int width { get { return mWidth; } set { mWidth = value; MarkAsChanged(); } }
 	public int height { get { return mHeight; } set { mHeight = value; MarkAsChanged(); } }
 	public Pivot pivot { get { return mPivot; } set { mPivot = value; MarkAsChanged(); } }
